@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-using Peldevio.Control.Ssdp;
 using Peldevio.Gui;
 using Peldevio.Gui.Resources;
-using Peldevio.Gui.Reactor;
 using Peldevio.Gui.Scenegraph;
 using Peldevio.Upnp;
 using Peldevio.Upnp.Control.Av;

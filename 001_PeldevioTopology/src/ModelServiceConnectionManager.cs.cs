@@ -156,10 +156,6 @@ namespace Peldevio.Topology
         {
             DoUnSubscribe();
         }
-        /// <summary>
-        /// Returns false even when the subscription succeeds, so callers cannot tell success from
-        /// failure by the result.
-        /// </summary>
         public bool Subscribe()
         {
             iTearDownMutex.WaitOne();
@@ -178,7 +174,7 @@ namespace Peldevio.Topology
                     return false;
                 }
             }
-            return false;
+            return true;
         }
         public void UnSubscribe()
         {

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections.Generic;
 
 using Peldevio;
-using Peldevio.Control.Ssdp;
 using Peldevio.Control.Upnp;
 using Peldevio.Control.Upnp.ControlPoint;
 using Peldevio.Media;

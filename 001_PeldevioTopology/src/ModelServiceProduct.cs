@@ -4,7 +4,6 @@ using System.Threading;
 using Peldevio;
 using Peldevio.Common;
 using Peldevio.Control;
-using Peldevio.Control.Ssdp;
 using Peldevio.Control.Upnp.ControlPoint;
 
 

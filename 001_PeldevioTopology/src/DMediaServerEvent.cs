@@ -1,0 +1,4 @@
+namespace Peldevio.Topology
+{
+    public delegate void DMediaServerEvent(ModelMediaServer aModelMediaServer);
+}

@@ -1,0 +1,5 @@
+namespace Peldevio
+{
+    public delegate void DEvent();
+    public delegate void DEventSender(object aSender);
+}
