@@ -73,9 +73,17 @@ namespace Peldevio.Media
                 }
                 else if (iCurrent >= aStartIndex)
                 {
+                    // The track after those deleted becomes current, stopped.
                     iClock.Stop();
                     SetState("Stopped");
-                    SetCurrent(-1);
+                    if (aStartIndex < iTracks.Count)
+                    {
+                        Select((int)aStartIndex);
+                    }
+                    else
+                    {
+                        SetCurrent(-1);
+                    }
                 }
                 Set("PlaylistDelete", Range("PlaylistDelete", aStartIndex, (int)aCount));
             }
