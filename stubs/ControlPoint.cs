@@ -1,6 +1,7 @@
 // Stand-in for the UPnP control point stack: an in-process network of stand-in devices, with no
 // sockets. A device is on the network once added to a ControlPoint; Discover announces it; events
-// from its services go out in order on the control point's own thread.
+// from its services go out in order on the control point's own thread, each a moment after it was
+// raised, as over a network, so that the answer to an action comes before the events it causes.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -101,6 +102,11 @@ namespace Peldevio.Control.Upnp.ControlPoint
                     }
                     notice = iQueue.Dequeue();
                 }
+                TimeSpan wait = notice.Due - DateTime.Now;
+                if (wait > TimeSpan.Zero)
+                {
+                    Thread.Sleep(wait);
+                }
                 try
                 {
                     if (notice.Subscription == null)
@@ -147,13 +153,17 @@ namespace Peldevio.Control.Upnp.ControlPoint
             Name = aName;
             Value = aValue;
             Seq = aSeq;
+            Due = DateTime.Now.AddMilliseconds(kLatencyMs);
         }
+
+        private const int kLatencyMs = 50;
 
         public Device Device;
         public Subscription Subscription;
         public string Name;
         public object Value;
         public uint Seq;
+        public DateTime Due;
     }
 
     internal sealed class Subscription
