@@ -64,6 +64,10 @@ namespace Peldevio.Media
             Invoke();
             lock (this)
             {
+                if (aCount == 0)
+                {
+                    return;
+                }
                 CheckIndex((int)(aStartIndex + aCount) - 1, iTracks.Count);
                 iTracks.RemoveRange((int)aStartIndex, (int)aCount);
                 iSequence++;

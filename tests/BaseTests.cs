@@ -50,16 +50,6 @@ namespace PeldevioTests
             private uint iCount;
         }
 
-        private class View : IList
-        {
-            public void Refresh()
-            {
-                Refreshes++;
-            }
-
-            public int Refreshes;
-        }
-
         [Fact]
         public void TimeReadsAndWritesTheUpnpForm()
         {

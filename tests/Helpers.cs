@@ -2,11 +2,25 @@ using System;
 using System.IO;
 using System.Threading;
 using Peldevio.Control.Upnp.ControlPoint;
+using Peldevio.Gui.Scenegraph;
 using Assert = Xunit.Assert;
 
 namespace PeldevioTests
 {
     public delegate bool DCondition();
+
+    /// <summary>
+    /// A view of a list: it counts the times it is told to read again.
+    /// </summary>
+    internal class View : IList
+    {
+        public void Refresh()
+        {
+            Refreshes++;
+        }
+
+        public volatile int Refreshes;
+    }
 
     internal static class Helpers
     {

@@ -11,16 +11,6 @@ namespace PeldevioTests
 {
     public class LibraryTests
     {
-        private class View : IList
-        {
-            public void Refresh()
-            {
-                Refreshes++;
-            }
-
-            public volatile int Refreshes;
-        }
-
         private static string Title(IListable aListable)
         {
             return ((ListableUpnpObject)aListable).Object.Title;

@@ -10,16 +10,6 @@ namespace PeldevioTests
 {
     public class MediaTests
     {
-        private class View : IList
-        {
-            public void Refresh()
-            {
-                Refreshes++;
-            }
-
-            public volatile int Refreshes;
-        }
-
         /// <summary>
         /// Tracks "T0", "T1", ... with the durations given.
         /// </summary>
