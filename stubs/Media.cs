@@ -202,7 +202,6 @@ namespace Peldevio.Media
                     if (iCurrent + 1 < iTracks.Count)
                     {
                         Select(iCurrent + 1);
-                        iClock.Start();
                     }
                     else
                     {

@@ -10,7 +10,7 @@ namespace Peldevio.Topology
     {
         public MessageCurrentTrackIndex(string aXml)
         {
-            iIndex = MessagePlaylistInsert.Read(aXml, "/CurrentTrackIndex/Index");
+            iIndex = MessagePlaylistInsert.Read(MessagePlaylistInsert.Load(aXml), "/CurrentTrackIndex/Index");
         }
 
         public int Index
@@ -29,8 +29,9 @@ namespace Peldevio.Topology
     {
         public MessagePlaylistInsert(string aXml)
         {
-            iIndex = Read(aXml, "/PlaylistInsert/Index");
-            iCount = Read(aXml, "/PlaylistInsert/Count");
+            XmlDocument doc = Load(aXml);
+            iIndex = Read(doc, "/PlaylistInsert/Index");
+            iCount = Read(doc, "/PlaylistInsert/Count");
         }
 
         public int Index
@@ -44,18 +45,26 @@ namespace Peldevio.Topology
         }
 
         /// <summary>
-        /// The whole number at aPath; anything else throws XmlException.
+        /// Malformed text throws XmlException.
         /// </summary>
-        internal static int Read(string aXml, string aPath)
+        internal static XmlDocument Load(string aXml)
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(aXml);
-            XmlNode node = doc.SelectSingleNode(aPath);
+            return (doc);
+        }
+
+        /// <summary>
+        /// The whole number at aPath; anything else throws XmlException.
+        /// </summary>
+        internal static int Read(XmlDocument aDocument, string aPath)
+        {
+            XmlNode node = aDocument.SelectSingleNode(aPath);
             int value;
             if (node == null || !int.TryParse(node.InnerText, out value))
             {
-                throw new XmlException("No whole number at " + aPath + " in " + aXml);
+                throw new XmlException("No whole number at " + aPath + " in " + aDocument.OuterXml);
             }
             return (value);
         }
@@ -71,8 +80,9 @@ namespace Peldevio.Topology
     {
         public MessagePlaylistDelete(string aXml)
         {
-            iIndex = MessagePlaylistInsert.Read(aXml, "/PlaylistDelete/Index");
-            iCount = MessagePlaylistInsert.Read(aXml, "/PlaylistDelete/Count");
+            XmlDocument doc = MessagePlaylistInsert.Load(aXml);
+            iIndex = MessagePlaylistInsert.Read(doc, "/PlaylistDelete/Index");
+            iCount = MessagePlaylistInsert.Read(doc, "/PlaylistDelete/Count");
         }
 
         public int Index
