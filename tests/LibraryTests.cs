@@ -121,9 +121,11 @@ namespace PeldevioTests
             Assert.Equal("Server error", Title(server.ListEntryProviderL2.Entry(0)));
             Assert.False(server.StatusOk);
 
-            // Back on the network, the retry tells the list to read again, and the rows are real.
+            // Back on the network, the retry reads the count again and tells the list to read
+            // again, and the rows are real.
             device.Online = true;
             Helpers.WaitFor(delegate { return view.Refreshes > 0; });
+            Assert.Equal(3u, server.ListEntryProvider.Count);
             Assert.Equal("Blue", Title(server.ListEntryProviderL2.Entry(0)));
             Assert.True(server.StatusOk);
             server.UnSubscribe();

@@ -30,7 +30,7 @@ namespace Peldevio.Topology
             iRefreshTimer.AutoReset = false;
 
             // The constructor makes a network call. If it fails, Count stays 0 until a later
-            // browse succeeds.
+            // browse succeeds; the retry that a failure schedules reads the count again.
             GetCount();
         }
 
@@ -74,11 +74,16 @@ namespace Peldevio.Topology
                 Console.WriteLine("ListNasDirectory.GetCount:\n" + e);
                 // On access denied, Count becomes 1 so the list has a single row to show the
                 // "Access denied" entry. Other InvokeError codes leave the count unchanged and
-                // schedule no retry.
+                // schedule a retry, as a server still scanning answers "no such object".
                 if (e.Error == 801)
                 {
                     // access denied
                     iCount = 1;
+                }
+                else
+                {
+                    iRefreshTimer.Stop();
+                    iRefreshTimer.Start();
                 }
             }
             catch (ControlRequest.InvokeFailed e)
@@ -289,12 +294,13 @@ namespace Peldevio.Topology
         }
 
         /// <summary>
-        /// Runs on the timer. It only asks the list to read entries again, and the retry happens
-        /// through those reads.
+        /// Runs on the timer. It reads the count again, so a list left empty by a failed count
+        /// gets its rows, then asks the list to read entries again.
         /// </summary>
         private void RefreshCache(object aSender, EventArgs aArgs)
         {
             Console.WriteLine("ListNasDirectory.RefreshCache");
+            GetCount();
             iList.Refresh();
         }
 

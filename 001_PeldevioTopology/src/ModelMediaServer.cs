@@ -264,6 +264,8 @@ namespace Peldevio.Topology
             // Fetches at most aNumItems direct children. Items in this folder are collected first;
             // the second pass then descends into subfolders with the remaining budget.
             List<IListable> listables = listNasDirectory.Entries(0, aNumItems);
+            // No list reads this one, so its retry timer is stopped here.
+            listNasDirectory.Dispose();
             for (uint i = 0; i < listables.Count && items.Count < aNumItems; i++)
             {
                 ListableUpnpObject listableUpnpObject = listables[(int)i] as ListableUpnpObject;
