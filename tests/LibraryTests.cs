@@ -33,7 +33,8 @@ namespace PeldevioTests
             library.EEventMediaServerDeleted += delegate (ModelMediaServer aServer) { deleted.Add(aServer.Name); };
             Device bedroom = Helpers.MediaServer("Bedroom", Helpers.Library());
             controlPoint.Add(Helpers.MediaServer("Kitchen", Helpers.Library()));
-            controlPoint.Add(StandIn.Renderer("Renderer", Helpers.kProtocolInfo));
+            Device renderer = StandIn.Renderer("Renderer", Helpers.kProtocolInfo);
+            controlPoint.Add(renderer);
             controlPoint.Add(bedroom);
             controlPoint.Add(Helpers.MediaServer("Attic", Helpers.Library()));
 
@@ -46,6 +47,18 @@ namespace PeldevioTests
             library.RemoveMediaServer(bedroom);
             Assert.Equal(new string[] { "Bedroom" }, deleted.ToArray());
             Assert.Equal(new string[] { "Attic", "Kitchen" }, new string[] { Name(servers.Entry(0)), Name(servers.Entry(1)) });
+            // The renderer was skipped, so its removal changes nothing.
+            library.RemoveMediaServer(renderer);
+            Assert.Equal(2u, servers.Count);
+
+            // A listener that throws leaves the library free for the next server found.
+            DMediaServerEvent fails = delegate { throw new System.InvalidOperationException(); };
+            library.EEventMediaServerAdded += fails;
+            Assert.Throws<System.InvalidOperationException>(delegate { library.AddMediaServer(Helpers.MediaServer("Cellar", Helpers.Library())); });
+            library.EEventMediaServerAdded -= fails;
+            controlPoint.Add(Helpers.MediaServer("Garage", Helpers.Library()));
+            library.Discover();
+            Helpers.WaitFor(delegate { lock (added) { return added.Count == 5; } });
             library.Dispose();
         }
 

@@ -76,47 +76,63 @@ namespace Peldevio.Topology
             // The added event is raised while the mutex is held, so a handler that calls back into
             // AddMediaServer or RemoveMediaServer on another thread will block until it returns.
             iMutex.WaitOne();
-            if (!iDisposing)
+            try
             {
-                try
+                if (!iDisposing)
                 {
-                    // The constructor throws ServiceNotFound for a device without a content
-                    // directory service; such devices are skipped and no event is raised.
-                    ModelMediaServer modelMediaServer = new ModelMediaServer(iControlPoint, aDevice);
-                    iListSorted.Add(modelMediaServer, ServerByName);
-                    if (iEventMediaServerAdded != null)
+                    try
                     {
-                        iEventMediaServerAdded(modelMediaServer);
+                        // The constructor throws ServiceNotFound for a device without a content
+                        // directory service; such devices are skipped and no event is raised.
+                        ModelMediaServer modelMediaServer = new ModelMediaServer(iControlPoint, aDevice);
+                        iListSorted.Add(modelMediaServer, ServerByName);
+                        if (iEventMediaServerAdded != null)
+                        {
+                            iEventMediaServerAdded(modelMediaServer);
+                        }
+                    }
+                    catch (ServiceNotFound)
+                    {
+                        // not a valid media server
                     }
                 }
-                catch (ServiceNotFound)
-                {
-                    // not a valid media server
-                }
             }
-            iMutex.ReleaseMutex();
+            finally
+            {
+                iMutex.ReleaseMutex();
+            }
         }
 
         public void RemoveMediaServer(Device aDevice)
         {
             iMutex.WaitOne();
-            if (!iDisposing)
+            try
             {
-                // The finder matches on the device; the assert below expects the found entry to be
-                // a ModelMediaServer.
-                IListable listable = iListSorted.Find(new DeviceMediaServerFinder(aDevice));
-                iListSorted.Delete(listable);
-                ModelMediaServer modelMediaServer = listable as ModelMediaServer;
-                Assert.Check(modelMediaServer != null);
-                // Listeners are told before the server is disposed, so they can still read its
-                // name and device in the handler.
-                if (iEventMediaServerDeleted != null)
+                if (!iDisposing)
                 {
-                    iEventMediaServerDeleted(modelMediaServer);
+                    // The finder matches on the device; the assert below expects the found entry
+                    // to be a ModelMediaServer. A device skipped when it was added has no entry,
+                    // and its removal changes nothing.
+                    IListable listable = iListSorted.Find(new DeviceMediaServerFinder(aDevice));
+                    if (listable != null)
+                    {
+                        iListSorted.Delete(listable);
+                        ModelMediaServer modelMediaServer = listable as ModelMediaServer;
+                        Assert.Check(modelMediaServer != null);
+                        // Listeners are told before the server is disposed, so they can still
+                        // read its name and device in the handler.
+                        if (iEventMediaServerDeleted != null)
+                        {
+                            iEventMediaServerDeleted(modelMediaServer);
+                        }
+                        modelMediaServer.Dispose();
+                    }
                 }
-                modelMediaServer.Dispose();
             }
-            iMutex.ReleaseMutex();
+            finally
+            {
+                iMutex.ReleaseMutex();
+            }
         }
 
         public void Discover()
