@@ -127,6 +127,10 @@ namespace PeldevioTests
             server.UpDirectory();
 
             device.Online = false;
+            ModelMediaServer later = new ModelMediaServer(controlPoint, device);
+            bool subscribed = false;
+            later.EEventSubscribed += delegate { subscribed = true; };
+            Assert.False(later.Subscribe());
             ListableUpnpObject albums = new ListableUpnpObject(UpnpObjectFactory.Create(Helpers.Didl(Helpers.Container("10", "0", "Albums")))[0]);
             server.DownDirectory(0, albums);
             View view = new View();
@@ -142,6 +146,10 @@ namespace PeldevioTests
             Assert.Equal("Blue", Title(server.ListEntryProviderL2.Entry(0)));
             Assert.True(server.StatusOk);
             server.UnSubscribe();
+            // A server that could not be subscribed to is subscribed to when asked again.
+            Assert.True(later.Subscribe());
+            Helpers.WaitFor(delegate { return subscribed; });
+            later.UnSubscribe();
         }
 
         [Fact]

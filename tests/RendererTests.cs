@@ -46,9 +46,17 @@ namespace PeldevioTests
 
             device.Online = false;
             Helpers.WaitFor(delegate { return !renderer.StatusOk; });
+            ModelServiceAvTransport later = new ModelServiceAvTransport(controlPoint, device);
+            bool laterSubscribed = false;
+            later.EEventSubscribed += delegate { laterSubscribed = true; };
+            Assert.False(later.Subscribe());
             device.Online = true;
             Helpers.WaitFor(delegate { return renderer.StatusOk; });
             renderer.Dispose();
+            // A renderer that could not be subscribed to is subscribed to when asked again.
+            Assert.True(later.Subscribe());
+            Helpers.WaitFor(delegate { return laterSubscribed; });
+            later.Dispose();
         }
 
         [Fact]
@@ -69,7 +77,14 @@ namespace PeldevioTests
             connectionManager.Dispose();
 
             device.Online = false;
-            Assert.False(new ModelServiceConnectionManager(controlPoint, device).Subscribe());
+            ModelServiceConnectionManager later = new ModelServiceConnectionManager(controlPoint, device);
+            subscribed = false;
+            later.EEventSubscribed += delegate { subscribed = true; };
+            Assert.False(later.Subscribe());
+            device.Online = true;
+            Assert.True(later.Subscribe());
+            Helpers.WaitFor(delegate { return subscribed; });
+            later.Dispose();
         }
     }
 }

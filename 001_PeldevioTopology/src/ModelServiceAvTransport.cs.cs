@@ -255,11 +255,12 @@ namespace Peldevio.Topology
                 try
                 {
                     // Only the first subscriber makes the device subscription; a failure there
-                    // returns false, but the count has already been raised.
+                    // takes the count back down and returns false, so a later call tries again.
                     iControlPoint.Subscribe(this, iService);
                 }
                 catch(EventSubscriber.SubscriptionFailed)
                 {
+                    iSubscribers--;
                     return false;
                 }
             }

@@ -171,6 +171,7 @@ namespace Peldevio.Topology
                 }
                 catch(EventSubscriber.SubscriptionFailed)
                 {
+                    iSubscribers--;
                     return false;
                 }
             }

@@ -119,7 +119,8 @@ namespace Peldevio.Topology
         private event DEvent iEventContainerUpdateIDs;
 
         /// <summary>
-        /// A failed subscription is passed on to the caller as EventSubscriber.SubscriptionFailed.
+        /// A failed subscription takes the count back down and is passed on to the caller as
+        /// EventSubscriber.SubscriptionFailed.
         /// </summary>
         public bool Subscribe()
         {
@@ -130,7 +131,15 @@ namespace Peldevio.Topology
             if(iSubscribers == 1)
             {
                 iReceivedEvents = 0;
-                iControlPoint.Subscribe(this, iService);
+                try
+                {
+                    iControlPoint.Subscribe(this, iService);
+                }
+                catch(EventSubscriber.SubscriptionFailed)
+                {
+                    iSubscribers--;
+                    throw;
+                }
             }
             return true;
         }

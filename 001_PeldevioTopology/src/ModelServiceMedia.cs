@@ -302,8 +302,8 @@ namespace Peldevio.Topology
                 catch (EventSubscriber.SubscriptionFailed e)
                 {
                     Console.WriteLine("ModelServiceMedia.Subscribe:\n" + e);
-                    // The count has already been incremented, so a failed first subscribe still
-                    // needs a matching UnSubscribe.
+                    // The count goes back down, so a later Subscribe tries the device again.
+                    iSubscribers--;
                     return false;
                 }
 

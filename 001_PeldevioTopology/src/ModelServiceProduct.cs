@@ -159,8 +159,8 @@ namespace Peldevio.Topology
 				}
 				catch (EventSubscriber.SubscriptionFailed e) {
 					Console.WriteLine("ModelServiceProduct.Subscribe:\n" + e);
-					// The count stays incremented after a failure, so a caller that gets false
-					// still needs an UnSubscribe to balance it.
+					// The count goes back down, so a later Subscribe tries the device again.
+					iSubscribers--;
 					return false;
 				}
 			}

@@ -66,6 +66,7 @@ namespace Peldevio.Topology
                 catch (EventSubscriber.SubscriptionFailed e)
                 {
                     Console.WriteLine("ModelServiceSdp.Subscribe:\n" + e);
+                    iSubscribers--;
                     return false;
                 }
             }
