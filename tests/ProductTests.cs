@@ -57,12 +57,11 @@ namespace PeldevioTests
             ModelServiceProductPhantom phantom = new ModelServiceProductPhantom("Hall", "Tuner", "Radio");
             bool subscribed = false;
             int standbys = 0;
-            phantom.EEventSubscribed += delegate { subscribed = true; };
+            // A listener that puts the room in standby once subscribed is told of that too.
+            phantom.EEventSubscribed += delegate { subscribed = true; phantom.Standby = true; };
             phantom.EEventStandby += delegate { standbys++; };
             Assert.True(phantom.Subscribe());
-            Helpers.WaitFor(delegate { return subscribed; });
-            phantom.Standby = true;
-            Helpers.WaitFor(delegate { return standbys == 1; });
+            Helpers.WaitFor(delegate { return subscribed && standbys == 1; });
             phantom.Standby = true;
             phantom.Standby = false;
             Helpers.WaitFor(delegate { return standbys == 2; });

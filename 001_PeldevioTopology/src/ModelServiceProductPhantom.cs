@@ -229,6 +229,8 @@ namespace Peldevio.Topology
 			{
 		    // Wakes on Set from Standby, Subscribe or Dispose; the flags say which work is due.
 		    iWaitForEvent.WaitOne();
+			// Reset before the pass, so a Set arriving during the pass wakes the next one.
+			iWaitForEvent.Reset();
 
 			iTearDownMutex.WaitOne();
 			bool tearDown = iTearDown;
@@ -248,9 +250,6 @@ namespace Peldevio.Topology
 			    }
 			}
 			}
-			// Reset after the pass; a Set arriving during the pass is lost, but its pending flag
-			// stays set for the next wake.
-			iWaitForEvent.Reset();
 	    	}
 		}
 		/// <summary>
