@@ -769,7 +769,7 @@ namespace Peldevio.Topology
                 string lUri = "";
                 if (uri.Count == 1)
                 {
-                    lUri = uri[0].InnerXml;
+                    lUri = uri[0].InnerText;
                 }
 
                 // A track without exactly one MetaData element is skipped, so the list can be

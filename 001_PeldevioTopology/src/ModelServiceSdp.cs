@@ -46,7 +46,12 @@ namespace Peldevio.Topology
 
         public void Dispose()
         {
-            DoUnSubscribe();
+            // A subscription already ended by UnSubscribe, or never made, is not ended again.
+            if (iSubscribers > 0)
+            {
+                iSubscribers = 0;
+                DoUnSubscribe();
+            }
         }
 
         public bool Subscribe()
