@@ -311,14 +311,14 @@ namespace Peldevio.Topology
             {
                 try
                 {
-                    uint t;
-                    string atrack;
-                    string atrackduration;
-                    string atrackmetadata;
-                    string atrackuri;
-                    string arelativetime;
-                    int arelativecnt;
-                    uint aabsolutecnt;
+                    uint track;
+                    string trackDuration;
+                    string trackMetaData;
+                    string trackUri;
+                    string relativeTime;
+                    string absoluteTime;
+                    int relativeCount;
+                    uint absoluteCount;
                     // The 500 ms update timer is used as a polling interval to detect stalled control points
                     // We don't have a timeout when we invoke ControlRequests to the state variable service
                     // therefore we need something else to check we have lost contact with the control point
@@ -326,7 +326,7 @@ namespace Peldevio.Topology
                     // to a GetPositionInfo event within 6s we have likely failed all future events so update
                     // StatusOk accordingly.
                     iStatusOkTimer.Start();
-                    iControl.GetPositionInfo(0, out t, out atrack, out atrackduration, out atrackmetadata, out atrackuri, out arelativetime, out arelativecnt, out aabsolutecnt);
+                    iControl.GetPositionInfo(0, out track, out trackDuration, out trackMetaData, out trackUri, out relativeTime, out absoluteTime, out relativeCount, out absoluteCount);
                     iStatusOkTimer.Stop();
                     if (!StatusOk)
                     {
@@ -336,12 +336,11 @@ namespace Peldevio.Topology
                     iUpdateTimer.Start();
                     // Empty time strings mean there is no track; then elapsed time, duration and
                     // position all go back to zero.
-                    if(arelativetime != "" && atrack != "")
+                    if(absoluteTime != "" && trackDuration != "")
                     {
-                        iTrackElapsedTime = new Time(arelativetime);
-                        // The track field is parsed as a duration, so its seconds give the length
-                        // used in the ratio.
-                        iTrackDuration = (uint)(new Time(atrack).SecondsTotal);
+                        iTrackElapsedTime = new Time(absoluteTime);
+                        // The duration's seconds give the length used in the ratio.
+                        iTrackDuration = (uint)(new Time(trackDuration).SecondsTotal);
                         // A zero duration keeps the previous position instead of dividing by zero.
                         if(iTrackDuration > 0)
                         {
@@ -626,14 +625,14 @@ namespace Peldevio.Topology
             iTearDownMutex.ReleaseMutex();
             if(!TearingDown)
             {
-                EventParserAvTransport aParser = new EventParserAvTransport(0);
-                aParser.Parse(aValue);
+                EventParserAvTransport parser = new EventParserAvTransport(0);
+                parser.Parse(aValue);
                 // "INVALID" marks a field the parser did not find in this event, so it never
                 // replaces a known value.
-                if(aParser.TransportState != iTransportState &&
-                    aParser.TransportState != "INVALID")
+                if(parser.TransportState != iTransportState &&
+                    parser.TransportState != "INVALID")
                 {
-                    iTransportState = aParser.TransportState;
+                    iTransportState = parser.TransportState;
                     if(iEventTransportState != null)
                     {
                         iEventTransportState();
@@ -649,10 +648,10 @@ namespace Peldevio.Topology
                     // own Stop or track change.
                     iIgnoreStopEvent = false;
                 }
-                if(aParser.CurrentTrackURI != iCurrentTrackURI &&
-                    aParser.CurrentTrackURI != "INVALID")
+                if(parser.CurrentTrackURI != iCurrentTrackURI &&
+                    parser.CurrentTrackURI != "INVALID")
                 {
-                    iCurrentTrackURI = aParser.CurrentTrackURI;
+                    iCurrentTrackURI = parser.CurrentTrackURI;
                     try
                     {
                         List<UpnpObject> l = new List<UpnpObject>();
@@ -660,7 +659,7 @@ namespace Peldevio.Topology
                         {
                             // Metadata the factory cannot classify leaves the list empty, and an
                             // item is then built from the bare URI instead.
-                            l = UpnpObjectFactory.Create(aParser.CurrentTrackMetaData);
+                            l = UpnpObjectFactory.Create(parser.CurrentTrackMetaData);
                         }
                         catch(UpnpClassError)
                         {
@@ -672,7 +671,7 @@ namespace Peldevio.Topology
                         }
                         else
                         {
-                            iMetadata = UpnpObjectFactory.CreateItemFromUri(aParser.CurrentTrackURI);
+                            iMetadata = UpnpObjectFactory.CreateItemFromUri(parser.CurrentTrackURI);
                         }
                     }
                     catch(Exception e)
