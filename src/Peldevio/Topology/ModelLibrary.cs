@@ -32,7 +32,7 @@ namespace Peldevio.Topology
                 // directory before the list itself is disposed.
                 for (uint i = 0; i < iListSorted.Count; i++)
                 {
-                    ((IDisposable)iListSorted.Entry(i)).Dispose();
+                    iListSorted.Entry(i).Dispose();
                 }
                 iListSorted.Dispose();
             }

@@ -412,7 +412,7 @@ namespace Peldevio.Topology
             {
                 // Invalid arguments and invalid instance id are passed back to the caller; any
                 // other error reply is ignored.
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -443,7 +443,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -471,7 +471,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -498,7 +498,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -526,7 +526,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -558,7 +558,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
@@ -599,7 +599,7 @@ namespace Peldevio.Topology
             }
             catch(ControlRequest.InvokeError e)
             {
-                switch ((int)e.Error)
+                switch (e.Error)
                 {
                     case 402: // invalid arguments
                     case 718: // invalid instance id
